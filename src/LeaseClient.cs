@@ -136,10 +136,9 @@ namespace Torrimex.Navsuite.LeaseManagement
         {
             lock (_HeldLeases)
             {
-                // A lease this client holds is reported as held by other too.
                 if (_HeldLeases.ContainsKey(leaseName))
                 {
-                    return true;
+                    return false;
                 }
 
                 Lease lease = LeaseManagerFacade.QueryLease(leaseName);
@@ -147,9 +146,7 @@ namespace Torrimex.Navsuite.LeaseManagement
                 {
                     return false;
                 }
-                // Uses reference inequality rather than Equals, so an owner deserialized from the
-                // server always differs from LeaseOwner.
-                return lease.Name == leaseName && lease.Owner != LeaseOwner;
+                return lease.Name == leaseName && !lease.Owner.Equals(LeaseOwner);
             }
         }
 

@@ -95,5 +95,17 @@ namespace Torrimex.Navsuite.LeaseManagement.Tests
             Assert.False(second.IsLeaseHeld("held"));
             Assert.False(first.IsLeaseHeld("held-unknown"));
         }
+
+        [Fact]
+        public void IsLeaseHeldByOtherOnlyForAnotherOwner()
+        {
+            LeaseClient first = new LeaseClient("other-first");
+            first.HoldLease("other", LongLength);
+
+            Assert.False(first.IsLeaseHeldByOther("other"));
+            Assert.True(new LeaseClient("other-second").IsLeaseHeldByOther("other"));
+            Assert.False(new LeaseClient("other-first").IsLeaseHeldByOther("other"));
+            Assert.False(first.IsLeaseHeldByOther("other-unknown"));
+        }
     }
 }
