@@ -23,14 +23,16 @@ namespace Torrimex.Navsuite.LeaseManagement
         
         protected void OnRenewalFailed()
         {
-            if (_RenewalFailed != null)
+            EventHandler handler = _RenewalFailed;
+            if (handler != null)
             {
-                _RenewalFailed(this, EventArgs.Empty);
+                handler(this, EventArgs.Empty);
             }
         }
        
         private Lease _Lease;
         private Timer _RenewalTimer;
+        private readonly object _RenewalLock = new object();
 
         public HeldLease(Lease lease)
         {
@@ -47,34 +49,45 @@ namespace Torrimex.Navsuite.LeaseManagement
 
         private void _RenewalTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            Lease newLease = new Lease(_Lease.Name, _Lease.LeaseLength,
-                _Lease.Owner);
-            
-            // Attempt to update the lease.
-            if (LeaseManagerFacade.RenewLease(newLease))
+            // Renewal and revoke share a lock, so a renewal that is running finishes before the
+            // revoke is sent, and one that runs after the revoke does nothing.
+            lock (_RenewalLock)
             {
-                // The lease is replaced only on success so its expiry matches what the server
-                // stored.
-                _Lease = newLease;
-            }
-            else
-            {
+                if (_RenewalTimer == null)
+                {
+                    return;
+                }
+                Lease newLease = new Lease(_Lease.Name, _Lease.LeaseLength,
+                    _Lease.Owner);
+
+                // Attempt to update the lease.
+                if (LeaseManagerFacade.RenewLease(newLease))
+                {
+                    // The lease is replaced only on success so its expiry matches what the server
+                    // stored.
+                    _Lease = newLease;
+                    return;
+                }
                 // Stopping first prevents further renewal attempts after the owner is told it lost
                 // the lease.
                 _RenewalTimer.Stop();
-                OnRenewalFailed();
             }
+            // Raised outside the lock, as the owner's handler takes its own lock.
+            OnRenewalFailed();
         }
         
         public void Revoke()
         {
             // Safe to call twice; the timer is disposed only once, but the server revoke is sent
             // every time.
-            if (_RenewalTimer != null)
+            lock (_RenewalLock)
             {
-                _RenewalTimer.Stop();
-                _RenewalTimer.Dispose();
-                _RenewalTimer = null;
+                if (_RenewalTimer != null)
+                {
+                    _RenewalTimer.Stop();
+                    _RenewalTimer.Dispose();
+                    _RenewalTimer = null;
+                }
             }
             
             LeaseManagerFacade.RevokeLease(_Lease);

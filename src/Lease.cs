@@ -39,9 +39,8 @@ namespace Torrimex.Navsuite.LeaseManagement
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Gendarme.Rules.BadPractice", "OverrideGetHashCodeIsNotOverridenRule")]
         public override int GetHashCode()
         {
-            // Hash stays reference-based, so equal leases can hash differently and should not be
-            // used as dictionary keys.
-            return base.GetHashCode();
+            // Hashes the fields Equals compares, so equal leases hash alike.
+            return HashCode.Combine(Name, Owner);
         }
         
         public bool Expired 

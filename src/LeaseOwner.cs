@@ -36,9 +36,8 @@ namespace Torrimex.Navsuite.LeaseManagement
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Gendarme.Rules.BadPractice", "OverrideGetHashCodeIsNotOverridenRule")]
         public override int GetHashCode()
         {
-            // Hash stays reference-based while Equals is by value, so equal owners may hash
-            // differently.
-            return base.GetHashCode();
+            // Hashes the fields Equals compares, so equal owners hash alike.
+            return HashCode.Combine(MachineName, Identifier);
         }
         
         public override string ToString()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading;
 using Xunit;
 
@@ -100,12 +101,17 @@ namespace Torrimex.Navsuite.LeaseManagement.Tests
         public void IsLeaseHeldByOtherOnlyForAnotherOwner()
         {
             LeaseClient first = new LeaseClient("other-first");
-            first.HoldLease("other", LongLength);
+            HeldLease held = first.HoldLease("other", LongLength);
 
             Assert.False(first.IsLeaseHeldByOther("other"));
             Assert.True(new LeaseClient("other-second").IsLeaseHeldByOther("other"));
             Assert.False(new LeaseClient("other-first").IsLeaseHeldByOther("other"));
             Assert.False(first.IsLeaseHeldByOther("other-unknown"));
+
+            // Equal owners and leases, such as those the server hands back, are found in hash sets.
+            Assert.Contains(new LeaseClient("other-first").LeaseOwner,
+                new HashSet<LeaseOwner> { first.LeaseOwner });
+            Assert.Contains(LeaseManagerFacade.QueryLease("other"), new HashSet<Lease> { held.Lease });
         }
     }
 }
