@@ -124,8 +124,7 @@ namespace Torrimex.Navsuite.LeaseManagement
                     // Being in the local list is not enough; the server must still report this
                     // owner.
                     Lease lease = LeaseManagerFacade.QueryLease(leaseName);
-                    bool result = lease != null && lease.Owner.Equals(LeaseOwner);
-                    return result;
+                    return lease != null && lease.Owner.Equals(LeaseOwner);
                 }
                 return false;
             }
